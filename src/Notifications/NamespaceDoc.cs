@@ -1,0 +1,8 @@
+using System.Runtime.CompilerServices;
+
+namespace Norrovia.DataProcessing.Notifications
+{
+    /// <exclude/>
+    [CompilerGenerated]
+    internal class NamespaceDoc { }
+}
