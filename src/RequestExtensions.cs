@@ -30,7 +30,7 @@ namespace Norrovia.DataProcessing
 
                 for (var i = ips.Length - 1; i >= 0; i--)
                 {
-                    var visitorIp = ips[i];
+                    var visitorIp = ips[i].Trim();
 
                     if (!IsPrivateIpAddress(visitorIp))
                     {
