@@ -10,7 +10,12 @@ fi
 
 version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
 pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
-pg_lsclusters -h | grep -q "^$version main .* online" || pg_ctlcluster "$version" main start
+if ! pg_lsclusters -h | grep -q "^$version main .* online"; then
+    # A socket lock left by a server this run cannot see, its PID now another process's, would stop the start.
+    lock=/var/run/postgresql/.s.PGSQL.$(pg_lsclusters -h | awk -v v="$version" '$1 == v && $2 == "main" { print $3 }').lock
+    if [ -f "$lock" ] && ! grep -qaw postgres "/proc/$(head -n 1 "$lock")/cmdline" 2>/dev/null; then rm -f "$lock"; fi
+    pg_ctlcluster "$version" main start
+fi
 
 psql_admin() { su postgres -c "psql -v ON_ERROR_STOP=1 -tAc \"$1\""; }
 [ "$(psql_admin "SELECT 1 FROM pg_roles WHERE rolname = 'norrovia'")" = 1 ] \
