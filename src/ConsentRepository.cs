@@ -118,6 +118,13 @@ namespace Norrovia.DataProcessing
 
             // UpdatedDate is set before hashing because it is one of the hashed fields.
             consent.UpdatedDate = DateTime.Now;
+            // A stored row keeps its created date on update, so the hash takes that date.
+            var stored = this.GetById(consent.ActivityId, consent.SubjectId, consent.SubjectType);
+            if (stored != null)
+            {
+                consent.CreatedDate = stored.CreatedDate;
+            }
+
             consent.Checksum = ConsentChecksum.CalculateChecksum(consent);
 
             var commands = new CommandBuilder();

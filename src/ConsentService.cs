@@ -232,11 +232,14 @@ namespace Norrovia.DataProcessing
         {
             Ensure.Argument.NotNull(consent, nameof(consent));
 
+            // The entry is removed before saving, so a failed save leaves no unsaved status in the
+            // cache.
+            string key = GetCacheKey(consent.ActivityId, consent.SubjectId, consent.SubjectType);
+            Cache.Current.Remove(key);
+
             // Save refreshes UpdatedDate and Checksum on this same object, so the cached copy
             // carries the values that were stored.
             this.Repository.Save(consent);
-
-            string key = GetCacheKey(consent.ActivityId, consent.SubjectId, consent.SubjectType);
             Cache.Current.Set(key, consent);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Norrovia.DataProcessing.Notifications;
@@ -90,6 +91,32 @@ namespace Norrovia.DataProcessing.Tests
 
             Platform.Sql("UPDATE DataProcessingConsent SET ConsentStatus = {0}, ConsentChecksum = {1} WHERE ConsentSubjectId = {2}", (int)ConsentStatus.Given, "", subject);
             Assert.False(ConsentChecksum.ValidateChecksum(Stored(subject)));
+        }
+
+        [Fact]
+        public void ConsentGivenOverARowStoredElsewhereKeepsItsCreatedDateAndValidates()
+        {
+            var subject = Platform.NewId();
+            Assert.Equal(ConsentStatus.None, service.GetConsentById("activity", subject, "Email").Status);
+            var created = new DateTime(2020, 1, 2, 3, 4, 5);
+            Platform.Sql("INSERT INTO DataProcessingConsent (ConsentActivityId, ConsentSubjectId, ConsentSubjectType, ConsentStatus, ConsentCreatedDate, ConsentUpdatedDate) VALUES ({0}, {1}, {2}, {3}, {4}, {4})", "activity", subject, "Email", (int)ConsentStatus.Withdrawn, created);
+
+            service.GiveConsent("activity", subject, "Email", ConsentRequestInfo.FromRequest(Platform.BeginRequest()));
+
+            Assert.Equal(created, Stored(subject).CreatedDate);
+            Assert.True(ConsentChecksum.ValidateChecksum(Stored(subject)));
+        }
+
+        [Fact]
+        public void AConsentThatFailsToSaveKeepsItsStoredStatus()
+        {
+            // Longer than the subject column, so the save fails.
+            var subject = new string('v', 256);
+            Assert.Equal(ConsentStatus.None, service.GetConsentById("activity", subject, "Visitor").Status);
+
+            Assert.ThrowsAny<Exception>(() => service.GiveConsent("activity", subject, "Visitor", ConsentRequestInfo.FromRequest(Platform.BeginRequest())));
+
+            Assert.Equal(ConsentStatus.None, service.GetConsentById("activity", subject, "Visitor").Status);
         }
 
         private Consent Stored(string subject)
