@@ -245,9 +245,9 @@ namespace Norrovia.DataProcessing
 
         private static string GetCacheKey(string activityId, string subjectId, string subjectType)
         {
-            // The parts are joined with "_" but not escaped, so identifiers that contain "_" could
-            // produce the same key for different triples.
-            return "DataProcessingConsent_" + activityId + "_" + subjectId + "_" + subjectType;
+            // The first two parts are prefixed with their length, so identifiers that contain "_"
+            // cannot produce the same key for different triples.
+            return "DataProcessingConsent_" + activityId.Length + "_" + activityId + "_" + subjectId.Length + "_" + subjectId + "_" + subjectType;
         }
 
         #endregion

@@ -32,7 +32,8 @@ namespace Norrovia.DataProcessing
                 {
                     var visitorIp = ips[i].Trim();
 
-                    if (!IsPrivateIpAddress(visitorIp))
+                    // An entry that is not an address is passed over like a private one.
+                    if (IPAddress.TryParse(visitorIp, out _) && !IsPrivateIpAddress(visitorIp))
                     {
                         ipAddress = visitorIp;
                         break;
