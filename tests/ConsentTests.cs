@@ -103,8 +103,9 @@ namespace Norrovia.DataProcessing.Tests
 
             service.GiveConsent("activity", subject, "Email", ConsentRequestInfo.FromRequest(Platform.BeginRequest()));
 
-            Assert.Equal(created, Stored(subject).CreatedDate);
-            Assert.True(ConsentChecksum.ValidateChecksum(Stored(subject)));
+            var stored = Stored(subject);
+            Assert.Equal(created, stored.CreatedDate);
+            Assert.True(ConsentChecksum.ValidateChecksum(stored));
         }
 
         [Fact]
