@@ -114,7 +114,7 @@ namespace Norrovia.DataProcessing
         {
             // Truncating happens before the checksum is computed, so the hash covers exactly the
             // user agent that gets stored.
-            consent.RequestInfo.UserAgent = consent.RequestInfo.UserAgent?.Substring(0, Math.Min(consent.RequestInfo.UserAgent.Length, 250));
+            consent.RequestInfo.UserAgent = consent.RequestInfo.UserAgent?.Substring(0, Math.Min(consent.RequestInfo.UserAgent.Length, ConsentRequestInfo.UserAgentMaxLength));
 
             // UpdatedDate is set before hashing because it is one of the hashed fields.
             consent.UpdatedDate = DateTime.Now;

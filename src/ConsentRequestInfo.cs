@@ -10,7 +10,7 @@ namespace Norrovia.DataProcessing
     public class ConsentRequestInfo
     {
         /// <summary>
-        /// The repository also truncates to 250 when saving; both limits must change together.
+        /// The repository also truncates to this length when saving, to fit the stored column.
         /// </summary>
         internal const int UserAgentMaxLength = 250;
         #region Properties
