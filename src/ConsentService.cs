@@ -138,7 +138,7 @@ namespace Norrovia.DataProcessing
             Consent consent = ChangeConsentStatus(activityId, subjectId, subjectType, ConsentStatus.Given, requestInfo);
             // Notification is sent only after the save succeeds; if the save throws, subscribers
             // are never notified.
-            NotificationManager.Notify("DWN_DATAPROCESSING_CONSENT_GIVEN", new ConsentNotificationArgs(consent));
+            NotificationManager.Notify(ConsentNotification.Given, new ConsentNotificationArgs(consent));
             return consent;
         }
 
@@ -153,7 +153,7 @@ namespace Norrovia.DataProcessing
         public Consent WithdrawConsent(string activityId, string subjectId, string subjectType, ConsentRequestInfo requestInfo)
         {
             Consent consent = ChangeConsentStatus(activityId, subjectId, subjectType, ConsentStatus.Withdrawn, requestInfo);
-            NotificationManager.Notify("DWN_DATAPROCESSING_CONSENT_WITHDRAWN", new ConsentNotificationArgs(consent));
+            NotificationManager.Notify(ConsentNotification.Withdrawn, new ConsentNotificationArgs(consent));
             return consent;
         }
 
