@@ -58,7 +58,6 @@ namespace Norrovia.DataProcessing
         {
             Ensure.Argument.NotNull(data, nameof(data));
             byte[] bytes = Encoding.UTF8.GetBytes(data);
-            string result;
             using (SHA512Managed sha512 = new SHA512Managed())
             {
                 StringBuilder hash = new StringBuilder(128);
@@ -69,10 +68,8 @@ namespace Norrovia.DataProcessing
                     hash.Append(b.ToString("X2"));
                 }
 
-                result = hash.ToString();
+                return hash.ToString();
             }
-
-            return result;
         }
     }
 }
