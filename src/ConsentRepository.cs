@@ -91,7 +91,7 @@ namespace Norrovia.DataProcessing
             if (where != null)
             {
                 commands.Add("WHERE");
-                commands.Add(@where);
+                commands.Add(where);
             }
 
             using (var data = Database.CreateDataReader(commands))
